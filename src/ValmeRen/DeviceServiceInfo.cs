@@ -31,7 +31,7 @@ namespace ValmeRen
         private static bool connecting;
         private static List<int> attachedDeviceHandles;
 
-        private static List<IDevice> availableDevices;
+        private static List<IDevice> availableDevices = new List<IDevice>();
 
         private static SoftphoneCapabilityFlags softphoneCapabilityFlags = SoftphoneCapabilityFlags.All;
 

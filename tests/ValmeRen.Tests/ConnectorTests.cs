@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using JabraDeviceAPI;
 using Xunit;
@@ -77,6 +78,34 @@ namespace ValmeRen.Tests
             device.SetRinger(false);
             first.ChangeParameter(TEL_PHONE_MUTE, true, false);
             Assert.Equal(new[] { "MicMute=True", "RejectCall=True", "RejectCall=True", "MicMute=True" }, events);
+        }
+
+        [Fact]
+        public void SoftphoneCapabilitiesSetBeforeTheFirstConnectReachTheDevicesItFinds()
+        {
+            // A fresh domain holds a connector that has never connected.
+            AppDomain domain = AppDomain.CreateDomain("Before Connect", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(SetCapabilitiesThenConnect);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void SetCapabilitiesThenConnect()
+        {
+            Assert.Empty(DeviceServiceConnector.GetAvailableDevices());
+            DeviceServiceConnector.SoftphoneCapabilities = SoftphoneCapabilityFlags.RejectIncomingCalls;
+            using (ConnectorTests test = new ConnectorTests())
+            {
+                Device headset = test.PlugIn("GN8120", TEL_PHONE_MUTE);
+                test.Connected(headset).SetRinger(true);
+                headset.ChangeParameter(TEL_PHONE_MUTE, true, false);
+                Assert.Equal(new[] { "RejectCall=True" }, test.events);
+            }
         }
     }
 }

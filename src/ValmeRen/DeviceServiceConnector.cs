@@ -104,8 +104,7 @@ namespace ValmeRen
                 {
                     foreach (IDevice device in availableDevices)
                     {
-                        GenericDevice genericDevice = device as GenericDevice;
-                        genericDevice.SetSoftphoneCapabilities(softphoneCapabilityFlags);
+                        (device as GenericDevice).SetSoftphoneCapabilities(softphoneCapabilityFlags);
                     }
                 }
             }
